@@ -111,7 +111,7 @@ namespace GTA
         {
             try
             {
-                return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(Section(section)[name]);
+                return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(sections[section][name]);
             }
             catch (Exception)
             {
