@@ -8,6 +8,7 @@ namespace NavAi
     {
         private WaveOutEvent output;
         private AudioFileReader reader;
+        private readonly object clipLock = new object();
 
         /// <summary>
         /// Reloads the settings file on every call, so a volume change from the menu applies to the
@@ -26,21 +27,24 @@ namespace NavAi
                 if (!File.Exists(filePath))
                     return;
 
-                // Stops the current clip first, so a new announcement cuts off the old one instead
-                // of overlapping.
-                Stop();
+                lock (clipLock)
+                {
+                    // Stops the current clip first, so a new announcement cuts off the old one instead
+                    // of overlapping.
+                    Stop();
 
-                reader = new AudioFileReader(filePath);
-                output = new WaveOutEvent();
+                    reader = new AudioFileReader(filePath);
+                    output = new WaveOutEvent();
 
-                output.Init(reader);
-                
-                // Settings hold 0 to 100; for example, 20 becomes a multiplier of 0.2.
-                float volumeMultiplier = volume / 100f;
-                reader.Volume = volumeMultiplier;
+                    output.Init(reader);
+                    
+                    // Settings hold 0 to 100; for example, 20 becomes a multiplier of 0.2.
+                    float volumeMultiplier = volume / 100f;
+                    reader.Volume = volumeMultiplier;
 
-                output.PlaybackStopped += OnPlaybackStopped;
-                output.Play();
+                    output.PlaybackStopped += OnPlaybackStopped;
+                    output.Play();
+                }
             }
             catch
             {
@@ -48,15 +52,22 @@ namespace NavAi
             }
         }
         /// <summary>
-        /// Frees the device and reader after a clip ends on its own.
+        /// Frees the device and reader after a clip ends on its own. Runs on the audio thread; a clip
+        /// that a new announcement has already replaced was freed by Stop.
         /// </summary>
         private void OnPlaybackStopped(object sender, StoppedEventArgs e)
         {
-            output?.Dispose();
-            reader?.Dispose();
+            lock (clipLock)
+            {
+                if (sender != output)
+                    return;
 
-            output = null;
-            reader = null;
+                output?.Dispose();
+                reader?.Dispose();
+
+                output = null;
+                reader = null;
+            }
         }
 
 

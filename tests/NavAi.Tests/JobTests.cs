@@ -184,6 +184,20 @@ namespace NavAi.Tests
         }
 
         [Fact]
+        public void Playback_AnEarlierClipsEndFreesOnlyThatClip()
+        {
+            var player = new AudioPlayer();
+            var current = new NAudio.Wave.WaveOutEvent();
+            FieldInfo output = typeof(AudioPlayer).GetField("output", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo stopped = typeof(AudioPlayer).GetMethod("OnPlaybackStopped", BindingFlags.NonPublic | BindingFlags.Instance);
+            output.SetValue(player, current);
+            stopped.Invoke(player, new object[] { new NAudio.Wave.WaveOutEvent(), new NAudio.Wave.StoppedEventArgs() });
+            Assert.Same(current, output.GetValue(player));
+            stopped.Invoke(player, new object[] { current, new NAudio.Wave.StoppedEventArgs() });
+            Assert.Null(output.GetValue(player));
+        }
+
+        [Fact]
         public void GpsReading_FirstOutputTheTurnThirdTheDistanceNullWhenTheNativeThrows()
         {
             object[] inputs = null;
