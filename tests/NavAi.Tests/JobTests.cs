@@ -188,13 +188,12 @@ namespace NavAi.Tests
         {
             var player = new AudioPlayer();
             var current = new NAudio.Wave.WaveOutEvent();
-            FieldInfo output = typeof(AudioPlayer).GetField("output", BindingFlags.NonPublic | BindingFlags.Instance);
             MethodInfo stopped = typeof(AudioPlayer).GetMethod("OnPlaybackStopped", BindingFlags.NonPublic | BindingFlags.Instance);
-            output.SetValue(player, current);
+            typeof(AudioPlayer).GetField("output", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(player, current);
             stopped.Invoke(player, new object[] { new NAudio.Wave.WaveOutEvent(), new NAudio.Wave.StoppedEventArgs() });
-            Assert.Same(current, output.GetValue(player));
+            Assert.Same(current, Field(player, "output"));
             stopped.Invoke(player, new object[] { current, new NAudio.Wave.StoppedEventArgs() });
-            Assert.Null(output.GetValue(player));
+            Assert.Null(Field(player, "output"));
         }
 
         [Fact]
