@@ -18,9 +18,9 @@ namespace NavAi
         {
             try
             {
-                using (var a = new OutputArgument())
-                using (var b = new OutputArgument())
-                using (var c = new OutputArgument())
+                using (var turnOutput = new OutputArgument())
+                using (var unusedOutput = new OutputArgument())
+                using (var distanceOutput = new OutputArgument())
                 {
                     int result = Function.Call<int>(
                         (Hash)0xF90125F1F79ECDF8,
@@ -28,15 +28,15 @@ namespace NavAi
                         dest.Y,
                         dest.Z,
                         false,
-                        a,
-                        b,
-                        c
+                        turnOutput,
+                        unusedOutput,
+                        distanceOutput
                     );
                     
                     // Only the first and third outputs are used: the first as the turn code, the
                     // third as the distance.
-                    int  turn = a.GetResult<int>();
-                    float distance = c.GetResult<float>();
+                    int turn = turnOutput.GetResult<int>();
+                    float distance = distanceOutput.GetResult<float>();
                     
                     NavigationInfo info = new NavigationInfo();
                     info.Turn = turn;
