@@ -22,7 +22,7 @@ namespace NavAi
                 using (var unusedOutput = new OutputArgument())
                 using (var distanceOutput = new OutputArgument())
                 {
-                    int result = Function.Call<int>(
+                    Function.Call<int>(
                         (Hash)0xF90125F1F79ECDF8,
                         dest.X,
                         dest.Y,

@@ -122,9 +122,7 @@ namespace NavAi
                 if (info == null)
                     return;
 
-                float speed = vehicle.Speed;
-
-                navigationManager.Update(info, speed);
+                navigationManager.Update(info, vehicle.Speed);
             }
             catch (Exception ex)
             {
