@@ -53,9 +53,9 @@ namespace NavAi
 
                 // Read again on each check so the menu checkbox takes effect without restarting.
                 var settings = ScriptSettings.Load("scripts\\RoutePilot.ini");
-                bool VoiceAnnouncements = settings.GetValue("Navigation", "VoiceAnnouncements", true);
+                bool voiceEnabled = settings.GetValue("Navigation", "VoiceAnnouncements", true);
 
-                if (!VoiceAnnouncements)
+                if (!voiceEnabled)
                 {
                     navigationManager.Reset();
                     hasNavigationStarted = false;

@@ -32,10 +32,10 @@ namespace NavAi
             
             menu = new NativeMenu("RoutePilot", "GPS Assistant");
             
-            bool VoiceAnnouncements = settings.GetValue("Navigation", "VoiceAnnouncements", true);
+            bool voiceEnabled = settings.GetValue("Navigation", "VoiceAnnouncements", true);
             int volumeValue = settings.GetValue("Navigation", "Volume", 20);
 
-            voiceAnnouncements = new NativeCheckboxItem("Voice Announcements", VoiceAnnouncements);
+            voiceAnnouncements = new NativeCheckboxItem("Voice Announcements", voiceEnabled);
             // Slider runs 0 to 100, matching the percent the audio player expects.
             volumeSlider = new NativeSliderItem("Volume", 100, volumeValue);
 
