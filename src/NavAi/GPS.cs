@@ -6,11 +6,6 @@ namespace NavAi
 {
     public class GPS
     {
-
-        public GPS()
-        {
-            
-        }
         /// <summary>
         /// Returns null if the native call throws; callers skip that reading.
         /// </summary>
