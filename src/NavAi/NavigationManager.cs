@@ -62,7 +62,7 @@ namespace NavAi
             if (info.Turn == 2 && isContinueStraightAnnounced)
                 return;
 
-            bool supportsAngleVariations =
+            bool hasDistanceClips =
                 turnName == "turn_left" ||
                 turnName == "turn_right" ||
                 turnName == "u_turn";
@@ -88,7 +88,7 @@ namespace NavAi
             if (!announced100 && lastDistance > 100f && info.Distance <= 100f)
             {
                 announced100 = true;
-                audio.Play(supportsAngleVariations ? turnName + "_100" : turnName);
+                audio.Play(hasDistanceClips ? turnName + "_100" : turnName);
 
                 if (info.Turn == 2)
                     isContinueStraightAnnounced = true;
@@ -99,7 +99,7 @@ namespace NavAi
             if (!announced300 && lastDistance > 300f && info.Distance <= 300f)
             {
                 announced300 = true;
-                audio.Play(supportsAngleVariations ? turnName + "_300" : turnName);
+                audio.Play(hasDistanceClips ? turnName + "_300" : turnName);
 
                 if (info.Turn == 2)
                     isContinueStraightAnnounced = true;
@@ -111,7 +111,7 @@ namespace NavAi
             {
                 announced500 = true;
                 // U-turns have no 500 m clip, so the plain clip is used.
-                string audioFile = turnName == "u_turn" ? turnName : (supportsAngleVariations ? turnName + "_500" : turnName);
+                string audioFile = turnName == "u_turn" ? turnName : (hasDistanceClips ? turnName + "_500" : turnName);
                 audio.Play(audioFile);
 
                 if (info.Turn == 2)
